@@ -1,0 +1,29 @@
+using UnityEngine;
+using FMODUnity;
+using FMOD.Studio;
+using FMOD;
+using UnityEngine.Assertions;
+using ObvoLin.Audio.AudioManagerInternal;
+using ObvoLin.Save;
+
+namespace ObvoLin.Audio
+{
+    public class AudioManager : MonoBehaviour
+    {
+        public SpeakerTypeLookup SpeakerTypeLookup;
+
+        /// <summary>
+        /// Set up in Awake so the audio system is ready before Start runs on scene objects. Update
+        /// then drives its per-frame work.
+        /// </summary>
+        private void Awake()
+        {
+            AudioManagerInternal.AudioManagerInternal.Initialize(SpeakerTypeLookup);
+        }
+
+        void Update()
+        {
+            AudioManagerInternal.AudioManagerInternal.GameUpdate();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using DG.Tweening;
+using ObvoLin.Audio;
+using ObvoLin.DialogSystem;
+using UnityEngine;
+using UnityEngine.Serialization;
+using UnityEngine.UI;
+using ObvoLin.Audio.AudioManagerInternal;
+
+namespace ObvoLin.DialogSystem {
+	/// <summary>
+	/// Pairs one skip kind with a target node ID and is serialized inline by Unity.
+	/// </summary>
+	[Serializable]
+	public struct SkipConfiguration {
+		public SkipType SkipType;
+		public int TargetNodeID;
+	}
+}

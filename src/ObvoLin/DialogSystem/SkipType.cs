@@ -1,0 +1,13 @@
+using Cysharp.Threading.Tasks;
+using ObvoLin.Audio;
+using ObvoLin.DialogSystem;
+using ObvoLin.Localization;
+using UnityEngine;
+using ObvoLin.Audio.AudioManagerInternal;
+
+namespace ObvoLin.DialogSystem {
+	/// <summary>
+	/// Each kind lines up with an input action: SkipFast, SkipSlow and SkipToPoint.
+	/// </summary>
+	public enum SkipType { Fast, Slow, ToThePoint }
+}
