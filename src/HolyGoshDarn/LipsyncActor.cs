@@ -1,7 +1,6 @@
 using System;
 using ObvoLin.DialogSystem;
 using ObvoLin.Lipsync;
-using ObvoLin.Player;
 using Spine;
 using Spine.Unity;
 using UnityEngine;

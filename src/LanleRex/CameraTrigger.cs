@@ -1,4 +1,3 @@
-using ObvoLin.Player;
 using UnityEngine;
 
 namespace LanleRex

@@ -1,5 +1,4 @@
 using ObvoLin.Audio;
-using ObvoLin.Player;
 using Spine;
 using Spine.Unity;
 using UnityEngine;

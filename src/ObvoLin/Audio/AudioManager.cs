@@ -2,9 +2,6 @@ using UnityEngine;
 using FMODUnity;
 using FMOD.Studio;
 using FMOD;
-using UnityEngine.Assertions;
-using ObvoLin.Audio.AudioManagerInternal;
-using ObvoLin.Save;
 
 namespace ObvoLin.Audio
 {
@@ -18,12 +15,12 @@ namespace ObvoLin.Audio
         /// </summary>
         private void Awake()
         {
-            AudioManagerInternal.AudioManagerInternal.Initialize(SpeakerTypeLookup);
+            AudioManagerInternal.Initialize(SpeakerTypeLookup);
         }
 
         void Update()
         {
-            AudioManagerInternal.AudioManagerInternal.GameUpdate();
+            AudioManagerInternal.GameUpdate();
         }
     }
 }

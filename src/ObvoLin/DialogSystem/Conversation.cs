@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace ObvoLin.DialogSystem
 {
@@ -308,5 +307,22 @@ namespace ObvoLin.DialogSystem
 					Debug.Log(Nodes[i].NodeID + " : " + r.Get(Nodes[i].NodeID).ToString());
 			}
 		}
+	}
+}
+
+namespace ObvoLin.DialogSystem {
+	/// <summary>
+	/// Unity saves these by numeric value, so add new entries at the end.
+	/// </summary>
+	public enum ChoiceDisplayStyle {
+		Node_End,
+		After_Dialog,
+		Time,
+		After_All_Sequences
+	}
+	
+	public enum ChoiceSelectionBehaviour {
+		Immediate,
+		Node_End
 	}
 }

@@ -1245,3 +1245,20 @@ namespace ObvoLin.DialogSystem
         }
     }
 }
+
+namespace ObvoLin.DialogSystem {
+	/// <summary>
+	/// Success_And_Finished is also a success; a check for Success alone misses it.
+	/// </summary>
+	public enum ConversationStartResult {
+		Success,
+		Failed,
+		Failed_Allready_Started,
+		Failed_No_Initial_Node,
+		Success_And_Finished
+	}
+	
+	public struct DialogSkipData {
+		public SkipType Type;
+	}
+}

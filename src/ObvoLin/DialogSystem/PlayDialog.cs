@@ -1,6 +1,6 @@
 using System;
 using ObvoLin.Audio;
-using ObvoLin.Audio.AudioManagerInternal;
+using static ObvoLin.Audio.AudioManagerInternal;
 
 namespace ObvoLin.DialogSystem
 {

@@ -1,11 +1,8 @@
 using System;
-using DG.Tweening;
 using ObvoLin.Audio;
 using ObvoLin.DialogSystem;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
-using ObvoLin.Audio.AudioManagerInternal;
 
 namespace ObvoLin.DialogSystem {
 	/// <summary>

@@ -1,9 +1,7 @@
-using Cysharp.Threading.Tasks;
 using ObvoLin.Audio;
 using ObvoLin.DialogSystem;
 using ObvoLin.Localization;
 using UnityEngine;
-using ObvoLin.Audio.AudioManagerInternal;
 
 namespace ObvoLin.DialogSystem {
 	/// <summary>

@@ -1,12 +1,9 @@
 using System;
-using Cysharp.Threading.Tasks;
 using ObvoLin.Audio;
-using ObvoLin.Gameplay;
 using ObvoLin.Lipsync;
 using ObvoLin.UpdateManager;
 using UnityEngine;
-using UnityEngine.Localization;
-using ObvoLin.Audio.AudioManagerInternal;
+using static ObvoLin.Audio.AudioManagerInternal;
 
 namespace ObvoLin.DialogSystem {
 	/// <summary>

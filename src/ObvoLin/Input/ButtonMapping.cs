@@ -21,7 +21,7 @@ namespace ObvoLin.Input {
         }
 
         static KeyboardLayout m_keyboardLayout;
-        public static KeyboardLayout keyboardLayout { get { return m_keyboardLayout; } }
+        public static KeyboardLayout keyboardLayout { get { return (KeyboardLayout)InputWrapper.keyboardLayout; } }
         static JoystickButtonMapping GetPCMap(KeyboardLayout l) {
             switch (l) {
                 default:

@@ -1,8 +1,5 @@
 using System;
-using Dreamteck.Splines;
 using UnityEngine;
-using Sirenix.OdinInspector;
-using ObvoLin.CustomInspector;
 
 namespace ObvoLin.Pathfinding {
 	[Serializable]

@@ -1,17 +1,9 @@
-using System.StringExtensions;
-using Cysharp.Threading.Tasks;
 using ObvoLin.Audio;
-using ObvoLin.CutsceneSystem;
-using ObvoLin.DataSystem;
-using ObvoLin.Interaction;
-using ObvoLin.Paranormal;
 using ObvoLin.UpdateManager;
 using ObvoLin.Localization;
-using ObvoLin.SaveSystem;
 using Rewired;
 using RewiredConsts;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace ObvoLin.Quests {
 	/// <summary>

@@ -1,12 +1,7 @@
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using UnityEngine.Serialization;
 using Rewired;
-using Rewired.UI;
 using Rewired.Integration.UnityUI;
-using Rewired.Data.Mapping;
-using ObvoLin.DataSystem;
 using RewiredConsts;
 using ObvoLin.Localization;
 

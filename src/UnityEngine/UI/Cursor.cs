@@ -1,8 +1,5 @@
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using UnityEngine.Serialization;
-using ObvoLin.Graphics;
 
 namespace UnityEngine.UI
 {
