@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using ObvoLin.DialogSystem;
 using ObvoLin.Input;
 using Rewired;
@@ -30,36 +29,6 @@ public class InputTests
         ButtonMapping.SetForcePS(false);
     }
 
-    static void Set(object o, string field, object value)
-    {
-        for (Type t = o.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(o, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(o.GetType().Name, field);
-    }
-
-    static T Get<T>(object o, string field) =>
-        (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void Frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-            Engine.Frame();
-    }
-
     static Player Player0 => ReInput.players.GetPlayer(0);
 
     /// <summary>Presses a button (or pushes an axis) for one frame, then lets go.</summary>
@@ -76,7 +45,7 @@ public class InputTests
     {
         public Conversation Conversation;
         public ResponseMenu Menu;
-        public List<ResponseMenuItem> Items => Get<List<ResponseMenuItem>>(Menu, "m_responseItemInstances");
+        public List<ResponseMenuItem> Items => Scene.Get<List<ResponseMenuItem>>(Menu, "m_responseItemInstances");
         public bool Entered(int node) => Conversation.GetSimStatus(node, false);
     }
 
@@ -94,42 +63,20 @@ public class InputTests
     {
         var ui = new GameObject("UI");
         ui.SetActive(false);
-        var menu = ui.AddComponent<ResponseMenu>();
-        var group = ui.AddComponent<UISelectionGroup>();
-        var skips = Child(ui, "Skips");
-        var container = Child(ui, "Responses").AddComponent<RectTransform>();
-        var item = Child(container.gameObject, "Reply").AddComponent<ResponseMenuItem>();
-        var text = item.gameObject.AddComponent<TMP_Text>();
-        Set(item, "m_Text", text);
-        Set(item, "m_targetGraphic", text);
-        Set(item, "m_selectionGroup", group);
-        Set(item, "m_cursorEventType", 2);
-        Set(menu, "m_group", ui.AddComponent<CanvasGroup>());
-        Set(menu, "m_skipGroup", skips.AddComponent<CanvasGroup>());
-        Set(menu, "m_selectionGroup", group);
-        Set(menu, "m_selectionGroupSkip", skips.AddComponent<UISelectionGroup>());
-        Set(menu, "m_responseItemTemplate", item);
-        Set(menu, "m_responseContainer", container);
-        foreach (var (field, type) in new[] { ("m_skipFast", SkipType.Fast), ("m_skipSlow", SkipType.Slow), ("m_skipToPoint", SkipType.ToThePoint) })
-        {
-            var button = Child(skips, field).AddComponent<SkipButton>();
-            button.SkipType = type;
-            Set(menu, field, button.gameObject);
-        }
-
-        var player = ScriptableObject.Load<DialogActor>(a => Set(a, "m_isPlayer", true));
+        var menu = new DialogUI(ui).Menu;
+        var player = ScriptableObject.Load<DialogActor>(a => Scene.Set(a, "m_isPlayer", true));
         var conversation = ScriptableObject.Load<Conversation>(c =>
         {
-            Set(c, "m_conversationID", 7);
-            Set(c, "m_initNode", 0);
-            Set(c, "m_participants", new List<DialogActor> { player });
+            Scene.Set(c, "m_conversationID", 7);
+            Scene.Set(c, "m_initNode", 0);
+            Scene.Set(c, "m_participants", new List<DialogActor> { player });
             c.Nodes = new List<ConversationNode> { Node(c, 0, "Which way?"), Node(c, 1, "Left."), Node(c, 2, "Right."), Node(c, 3, "Back.") };
-            Set(c.Nodes[0], "m_addChoice", new AddChoiceSetting { choicePreset = 0 });
-            Set(c.Nodes[0], "m_waitForChoice", true);
+            Scene.Set(c.Nodes[0], "m_addChoice", new AddChoiceSetting { choicePreset = 0 });
+            Scene.Set(c.Nodes[0], "m_waitForChoice", true);
             var choices = new[] { ("Left", 1), ("Right", 2), ("Back", 3) }.Select(x => new DialogChoice { Text = x.Item1, TargetNodeID = x.Item2 }).ToArray();
-            Set(c, "m_choiceConfigurations", new[] { new DialogChoiceConfiguration { ID = 0, Choices = choices } });
+            Scene.Set(c, "m_choiceConfigurations", new[] { new DialogChoiceConfiguration { ID = 0, Choices = choices } });
         });
-        var system = Child(ui, "DialogSystem").AddComponent<ObvoLin.DialogSystem.DialogSystem>();
+        var system = Scene.Child(ui, "DialogSystem").AddComponent<ObvoLin.DialogSystem.DialogSystem>();
         system.Database = ScriptableObject.Load<ConversationDatabase>(d => d.Conversations.Add(conversation));
         ui.SetActive(true);
         Engine.Frame();
@@ -143,7 +90,7 @@ public class InputTests
     public void PlayersUIInputChoosesAReplyAndTheConversationMovesToItsTarget()
     {
         var d = BuildDialog();
-        Assert.Equal(new[] { "Left", "Right", "Back" }, d.Items.Select(i => Get<TMP_Text>(i, "m_Text").text));
+        Assert.Equal(new[] { "Left", "Right", "Back" }, d.Items.Select(i => Scene.Get<TMP_Text>(i, "m_Text").text));
 
         Press(Action.UIVertical, -1f);   // down: Left -> Right
         Press(Action.UISubmit);
@@ -160,7 +107,7 @@ public class InputTests
         // Up from the first reply goes to the last; holding down moves only one step.
         Press(Action.UIVertical, 1f);
         Player0.SetAxis(Action.UIVertical, -1f);
-        Frames(3);                       // Back -> Left
+        Scene.Frames(3);                       // Back -> Left
         Press(Action.UIVertical, 0f);
         Press(Action.UIVertical, -1f);   // Left -> Right
         Press(Action.UISubmit);
@@ -207,14 +154,14 @@ public class InputTests
     {
         var d = BuildDialog();
         var handler = new GameObject("Handler").AddComponent<Handler>();
-        Set(d.Items[0], "m_cursorClickHandler", handler);
+        Scene.Set(d.Items[0], "m_cursorClickHandler", handler);
         Assert.Equal(5, d.Items[0].CursorClicked().interactionType);
         Engine.Frame();
         Assert.Same(d.Items[0], handler.Clicked);
         Assert.False(d.Entered(1));
 
-        var skip = Get<GameObject>(d.Menu, "m_skipSlow").GetComponent<SkipButton>();
-        Set(skip, "m_cursorEventType", 4);
+        var skip = Scene.Get<GameObject>(d.Menu, "m_skipSlow").GetComponent<SkipButton>();
+        Scene.Set(skip, "m_cursorEventType", 4);
         CursorClickData skipClick = skip.CursorClicked();
         Assert.Equal(4, skipClick.interactionType);
         Assert.Equal(SkipType.Slow, skipClick.data);
@@ -223,10 +170,10 @@ public class InputTests
         var blockerObject = new GameObject("Blocker");
         blockerObject.SetActive(false);
         var blocker = blockerObject.AddComponent<CursorBlocker>();
-        Set(blocker, "m_selectionGroup", group);
+        Scene.Set(blocker, "m_selectionGroup", group);
         blockerObject.SetActive(true);
         Assert.Equal(-1, ((ICursorSelectable)blocker).CursorClicked().interactionType);
-        Assert.Contains(blocker, Get<List<ICursorSelectable>>(group, "m_cursorSelectables"));
+        Assert.Contains(blocker, Scene.Get<List<ICursorSelectable>>(group, "m_cursorSelectables"));
     }
 
     // Tracking the player's device and keyboard layout -----------------------------------------
@@ -318,11 +265,11 @@ public class InputTests
         var cref = InputWrapper.VibrateController(Rumble());
         Assert.True(cref.ShouldPlay);
 
-        Frames(30);   // half way: the curve is at 0.5
+        Scene.Frames(30);   // half way: the curve is at 0.5
         Assert.Equal(0.5, pad.vibrationLeftMotor, 0.05);
         Assert.Equal(0.25, pad.vibrationRightMotor, 0.05);
 
-        Frames(40);
+        Scene.Frames(40);
         Assert.Equal(0f, pad.vibrationLeftMotor);
         Assert.Equal(0f, pad.vibrationRightMotor);
         Assert.NotNull(InputWrapper.VibrateController(Rumble(priority: -1)));   // the finished one no longer outranks

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using FMODUnity;
 using HolyGoshDarn;
 using LanleRex;
@@ -19,16 +18,6 @@ using Xunit;
 public class LipsyncTests
 {
     public LipsyncTests() { Engine.Reset(); }
-
-    static void Set(object o, string field, object value)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(o, value); return; }
-        }
-        throw new MissingFieldException(field);
-    }
 
     // The rig's placeholder data: a head with an eye-center point, two pupils each pulled by a look-at
     // constraint toward the "look" bone, a "face" skin, and the mouth and expression animations.
@@ -73,26 +62,26 @@ public class LipsyncTests
         var skeleton = go.AddComponent<SkeletonAnimationPP>();
         skeleton.skeletonDataAsset = Rig();
         var face = go.AddComponent<LipsyncActor>();
-        Set(face, "m_skeleton", skeleton);
-        Set(face, "m_targets", new[] { Target() });
-        if (container) Set(face, "_actor", container);
+        Scene.Set(face, "m_skeleton", skeleton);
+        Scene.Set(face, "m_targets", new[] { Target() });
+        if (container) Scene.Set(face, "_actor", container);
         go.SetActive(true);
         return face;
     }
 
     // A scene with the audio manager and one GameActor whose primary lipsync actor is a face.
-    static (GameActor actor, LipsyncActor face, DialogActor dialogActor) Scene()
+    static (GameActor actor, LipsyncActor face, DialogActor dialogActor) BuildActor()
     {
-        var voice = ScriptableObject.Load<SpeakerType>(s => Set(s, "m_3dEventName", "event:/Voice"));
-        var dialogActor = ScriptableObject.Load<DialogActor>(d => Set(d, "_speakerType", voice));
+        var voice = ScriptableObject.Load<SpeakerType>(s => Scene.Set(s, "m_3dEventName", "event:/Voice"));
+        var dialogActor = ScriptableObject.Load<DialogActor>(d => Scene.Set(d, "_speakerType", voice));
         var root = new GameObject("scene");
         root.SetActive(false);
         var audio = Child<AudioManager>(root.transform, "audio");
-        audio.SpeakerTypeLookup = ScriptableObject.Load<SpeakerTypeLookup>(l => Set(l, "m_lookup", new[] { voice }));
+        audio.SpeakerTypeLookup = ScriptableObject.Load<SpeakerTypeLookup>(l => Scene.Set(l, "m_lookup", new[] { voice }));
         var actor = Child<GameActor>(root.transform, "actor");
         var face = Face(actor.transform, dialogActor);
-        Set(actor, "m_actorRef", dialogActor);
-        Set(actor, "m_primaryLipsyncActor", face);
+        Scene.Set(actor, "m_actorRef", dialogActor);
+        Scene.Set(actor, "m_primaryLipsyncActor", face);
         root.SetActive(true);
         Engine.Frame();
         return (actor, face, dialogActor);
@@ -206,7 +195,7 @@ public class LipsyncTests
     [Fact]
     public void GameActorSpeaksWithLipMovement()
     {
-        var (_, face, dialogActor) = Scene();
+        var (_, face, dialogActor) = BuildActor();
         var audio = dialogActor.PlayDialog(Line("line1", 1f, Clip()));
 
         Assert.Equal(new[] { "rest", "A", "B", "O" }, MouthsWhile(face, 30, 0.05f));
@@ -219,7 +208,7 @@ public class LipsyncTests
     [Fact]
     public void LineWithoutLipsyncDataAlternatesTwoMouthsEveryTenthOfASecond()
     {
-        var (_, face, dialogActor) = Scene();
+        var (_, face, dialogActor) = BuildActor();
         dialogActor.PlayDialog(Line("line2", 0.5f, null));
         var mouths = new List<string>();
         for (var i = 0; i < 4; i++)
@@ -233,7 +222,7 @@ public class LipsyncTests
     [Fact]
     public void SwitchingLipsyncActorMovesMouthAndVoice()
     {
-        var (actor, face, dialogActor) = Scene();
+        var (actor, face, dialogActor) = BuildActor();
         var other = Face(actor.transform, null);
         other.transform.position = new Vector3(5f, 0f, 0f);
         dialogActor.RegisterLipsyncActor(1, other);
@@ -283,7 +272,7 @@ public class LipsyncTests
     [Fact]
     public void ActorLooksAtItsTargetAndADartOverridesIt()
     {
-        var (_, face, dialogActor) = Scene();
+        var (_, face, dialogActor) = BuildActor();
         dialogActor.LookPrimary(new Vector3(10f, 2.5f, 0f));
         Engine.Frame();
         Assert.Equal((0.2f, 2.5f), Pos(face, "look"));
@@ -303,7 +292,7 @@ public class LipsyncTests
     [InlineData(true, 2.3f)]
     public void UnforcedDartEndsAfterASecondWithoutSpeech(bool force, float lookY)
     {
-        var (_, face, dialogActor) = Scene();
+        var (_, face, dialogActor) = BuildActor();
         dialogActor.LookPrimary(new Vector3(10f, 2.5f, 0f));
         face.LookDart(new Vector2(0f, -1f), force);
         Engine.Frame(0.5f);
