@@ -22,8 +22,6 @@ public class AudioTests
     {
         Engine.Reset();
         RuntimeManager.GetBus("bus:/").stopAllEvents(STOP_MODE.IMMEDIATE);
-        // The first Initialize keeps its lookup for the process; this scene's lookup is the one to use.
-        typeof(AudioManagerInternal).GetProperty("isInitialized").SetValue(null, false);
         RuntimeManager.AddEvent(Voice3D, "bus:/GameLoop/Dialog", 0);
         RuntimeManager.AddEvent(Voice2D, "bus:/GameLoop/Dialog", 0);
         m_voice = ScriptableObject.Load<SpeakerType>(s => { Scene.Set(s, "m_2dEventName", Voice2D); Scene.Set(s, "m_3dEventName", Voice3D); });
@@ -32,8 +30,7 @@ public class AudioTests
 
         var root = new GameObject("scene");
         root.SetActive(false);
-        var audio = Scene.Child(root, "audio").AddComponent<AudioManager>();
-        audio.SpeakerTypeLookup = ScriptableObject.Load<SpeakerTypeLookup>(l => Scene.Set(l, "m_lookup", new[] { m_voice, m_other }));
+        Scene.Audio(root, m_voice, m_other);
         m_speaker = Scene.Child(root, "speaker", new Vector3(2, 1, 0)).AddComponent<DialogSpeaker>();
         Scene.Set(m_speaker, "m_actor", m_actor);
         root.SetActive(true);

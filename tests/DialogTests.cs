@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using FMODUnity;
 using ObvoLin;
+using ObvoLin.Audio;
 using ObvoLin.DialogSystem;
 using TMPro;
 using UnityEngine;
@@ -66,7 +68,7 @@ public class DialogTests
     /// The scene: dialog UI, a dialog system whose database holds one conversation (id 1, node 0
     /// first, the player taking part) and a TestConversation for it.
     /// </summary>
-    static Dialog Build(Action<Conversation> nodes, DialogActor participant = null)
+    static Dialog Build(Action<Conversation> nodes, DialogActor participant = null, Action<GameObject> more = null)
     {
         var d = new Dialog();
         d.Conversation = ScriptableObject.Load<Conversation>(c =>
@@ -85,6 +87,7 @@ public class DialogTests
         root.AddComponent<ObvoLin.DialogSystem.DialogSystem>().Database = d.Database;
         d.Test = root.AddComponent<TestConversation>();
         d.Test.Conversation = d.Conversation;
+        more?.Invoke(root);
         root.SetActive(true);
         Engine.Frame();
         return d;
@@ -120,6 +123,29 @@ public class DialogTests
         Assert.Null(d.Subtitle);
         Assert.False(DialogSystemInternal.IsConversationActive(d.Conversation));
         Assert.Equal(new[] { "Started", "node 0", "node 1", "Finished" }, d.Listener.Heard);
+    }
+
+    [Fact]
+    public void AVoicedLineKeepsItsSubtitleUntilTheVoiceHasPlayed()
+    {
+        RuntimeManager.AddAudioTableEntry("rex_hello", 2f);
+        var voice = ScriptableObject.Load<SpeakerType>(s => Scene.Set(s, "m_3dEventName", "event:/Voice"));
+        var rex = ScriptableObject.Load<DialogActor>(a => Scene.Set(a, "_speakerType", voice));
+        var d = Build(c =>
+        {
+            c.Nodes = new List<ConversationNode> { Node(c, 0, "", 0f, 1), Node(c, 1, "Bye.", 1f) };
+            Scene.Set(c.Nodes[0], "m_actor", rex);
+            c.Nodes[0].DialogReference = ScriptableObject.Load<DialogReference>(r => { r.FMODName = "rex_hello"; r.DialogLength = 1f; r.SubtitleKey = "intro_line_1"; });
+        }, rex, root =>
+        {
+            Scene.Audio(root, voice);
+            Scene.Set(Scene.Child(root, "Rex").AddComponent<DialogSpeaker>(), "m_actor", rex);
+        });
+        d.Test.StartConversation();
+        Scene.Run(1.5f);
+        Assert.Equal("Something is circling above the trees.", d.Subtitle);
+        Scene.Run(0.6f);
+        Assert.Equal("Bye.", d.Subtitle);
     }
 
     [Fact]

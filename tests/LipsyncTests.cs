@@ -76,8 +76,7 @@ public class LipsyncTests
         var dialogActor = ScriptableObject.Load<DialogActor>(d => Scene.Set(d, "_speakerType", voice));
         var root = new GameObject("scene");
         root.SetActive(false);
-        var audio = Child<AudioManager>(root.transform, "audio");
-        audio.SpeakerTypeLookup = ScriptableObject.Load<SpeakerTypeLookup>(l => Scene.Set(l, "m_lookup", new[] { voice }));
+        Scene.Audio(root, voice);
         var actor = Child<GameActor>(root.transform, "actor");
         var face = Face(actor.transform, dialogActor);
         Scene.Set(actor, "m_actorRef", dialogActor);
