@@ -37,12 +37,6 @@ public class AudioTests
         Scene.Frames(1);
     }
 
-    static DialogReference Line(string fmodName, float length)
-    {
-        RuntimeManager.AddAudioTableEntry(fmodName, length);
-        return ScriptableObject.Load<DialogReference>(d => { d.FMODName = fmodName; d.DialogLength = length; });
-    }
-
     AudioManagerInternal.DialogAudioReference Say(DialogReference line, float startTime = 0, float volume = 1)
     {
         return m_actor.PlayDialog(new AudioManagerInternal.DialogPlayData { Reference = line, SpeakerTypeInt = -1, Volume = volume, StartTime = startTime });
@@ -59,7 +53,7 @@ public class AudioTests
     [Fact]
     public void ActorVoicesLineOnItsSpeakerUntilItsLengthHasPlayed()
     {
-        var combo = ScriptableObject.Load<DialogReferenceCombo>(c => { c.Type = DialogReferenceCombo.RandomType.RandomNoRepeat; c.Variations = new[] { Line("hello_01", 1.5f) }; });
+        var combo = ScriptableObject.Load<DialogReferenceCombo>(c => { c.Type = DialogReferenceCombo.RandomType.RandomNoRepeat; c.Variations = new[] { Scene.Line("hello_01", 1.5f) }; });
 
         var audio = Say(combo, volume: 0.8f);
         var heard = Listen(audio);
@@ -94,7 +88,7 @@ public class AudioTests
         Assert.False(RuntimeManager.HasBankLoaded("Music"));
 
         RuntimeManager.AddEvent("event:/Steps", "bus:/Effects", 0.5f);
-        var audio = Say(Line("hello_02", 2f));
+        var audio = Say(Scene.Line("hello_02", 2f));
         AudioManagerInternal.PauseGameLoop(true);
         AudioManagerInternal.PlayOneShot("event:/Steps", new Vector3(1, 2, 0), 3);
         var steps = RuntimeManager.GetInstances("event:/Steps").Single();
@@ -116,7 +110,7 @@ public class AudioTests
     [Fact]
     public void RandomNoRepeatPlaysEveryVariationBeforeAnyRepeats()
     {
-        var variations = Enumerable.Range(0, 4).Select(i => Line("var_" + i, 1f)).ToArray();
+        var variations = Enumerable.Range(0, 4).Select(i => Scene.Line("var_" + i, 1f)).ToArray();
         var combo = ScriptableObject.Load<DialogReferenceCombo>(c => { c.Type = DialogReferenceCombo.RandomType.RandomNoRepeat; c.Variations = variations; });
 
         for (int round = 0; round < 5; round++)
@@ -126,7 +120,7 @@ public class AudioTests
     [Fact]
     public void ListComboStartsAtSecondVariationAndWraps()
     {
-        var variations = Enumerable.Range(0, 3).Select(i => Line("list_" + i, 1f)).ToArray();
+        var variations = Enumerable.Range(0, 3).Select(i => Scene.Line("list_" + i, 1f)).ToArray();
         var combo = ScriptableObject.Load<DialogReferenceCombo>(c => { c.Type = DialogReferenceCombo.RandomType.List; c.Variations = variations; });
 
         Assert.Equal(new[] { 1, 2, 0, 1 }, Enumerable.Range(0, 4).Select(_ => System.Array.IndexOf(variations, combo.GetReference())));
@@ -138,7 +132,7 @@ public class AudioTests
     [InlineData(20f, 100f, true)]
     public void StartTimeStartsThatFarIntoTheLine(float startTime, float percent, bool overAtOnce)
     {
-        var audio = Say(Line("long_" + startTime, 12f), startTime);
+        var audio = Say(Scene.Line("long_" + startTime, 12f), startTime);
         audio.instance.getParameterByName("StartOffset", out float offset);
         Assert.Equal(percent, offset);
         Assert.Equal(12f * percent / 100, audio.GetPlaybackTime(), 3);
@@ -149,10 +143,10 @@ public class AudioTests
     [Fact]
     public void NewLineStopsTheOneBeforeAndStopEndsItEarly()
     {
-        var first = Say(Line("first", 10f));
+        var first = Say(Scene.Line("first", 10f));
         var heard = Listen(first);
         Scene.Run(0.5f);
-        var second = Say(Line("second", 10f));
+        var second = Say(Scene.Line("second", 10f));
         Scene.Frames(1);
         Assert.Equal(new[] { "Started first", "Stopped first finished" }, heard);
         Assert.False(first.instance.isValid());
@@ -167,7 +161,7 @@ public class AudioTests
     [Fact]
     public void MuteRestoresTheVolumeBeforeIt()
     {
-        var audio = Say(Line("quiet", 5f), volume: 0.6f);
+        var audio = Say(Scene.Line("quiet", 5f), volume: 0.6f);
         audio.Mute(true);
         audio.Mute(true);
         audio.instance.getVolume(out float muted);
@@ -182,7 +176,7 @@ public class AudioTests
     [InlineData(7, Voice2D)]
     public void SpeakerIndexPicksTheEventFromTheLookup(int speakerType, string expectedEvent)
     {
-        var data = new AudioManagerInternal.DialogPlayData { Reference = Line("indexed", 1f), SpeakerTypeInt = speakerType, is2d = true, Volume = 1 };
+        var data = new AudioManagerInternal.DialogPlayData { Reference = Scene.Line("indexed", 1f), SpeakerTypeInt = speakerType, is2d = true, Volume = 1 };
 
         Assert.True(AudioManagerInternal.PlayDialog(data, m_speaker.gameObject, new AudioManagerInternal.DialogAudioReference()));
         Assert.Single(RuntimeManager.GetInstances(expectedEvent));

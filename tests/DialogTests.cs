@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using FMODUnity;
 using ObvoLin;
 using ObvoLin.Audio;
 using ObvoLin.DialogSystem;
@@ -45,14 +44,6 @@ public class DialogTests
         public Listener Listener = new Listener();
         public ConversationController Controller => Scene.Get<ConversationController>(Test, "m_controller");
         public bool Shown(int node) => Conversation.GetSimStatus(node, false);
-    }
-
-    static ConversationNode Node(Conversation c, int id, string text, float seconds, params int[] next)
-    {
-        var node = new ConversationNode(id, Vector2.zero, c) { DialogText = text, TextDisplayTime = seconds };
-        foreach (int to in next)
-            node.AddConnection(to);
-        return node;
     }
 
     static DialogActor Actor(bool player) => ScriptableObject.Load<DialogActor>(a => Scene.Set(a, "m_isPlayer", player));
@@ -114,7 +105,7 @@ public class DialogTests
     [Fact]
     public void AConversationShowsEachLineInTurnThenFinishes()
     {
-        var d = Build(c => c.Nodes = new List<ConversationNode> { Node(c, 0, "Hello.", 1f, 1), Node(c, 1, "Bye.", 1f) });
+        var d = Build(c => c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Hello.", 1f, 1), Scene.Node(c, 1, "Bye.", 1f) });
         d.Test.StartConversation();
         Assert.Equal("Hello.", d.Subtitle);
         Scene.Run(1.1f);
@@ -128,14 +119,15 @@ public class DialogTests
     [Fact]
     public void AVoicedLineKeepsItsSubtitleUntilTheVoiceHasPlayed()
     {
-        RuntimeManager.AddAudioTableEntry("rex_hello", 2f);
         var voice = ScriptableObject.Load<SpeakerType>(s => Scene.Set(s, "m_3dEventName", "event:/Voice"));
         var rex = ScriptableObject.Load<DialogActor>(a => Scene.Set(a, "_speakerType", voice));
         var d = Build(c =>
         {
-            c.Nodes = new List<ConversationNode> { Node(c, 0, "", 0f, 1), Node(c, 1, "Bye.", 1f) };
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "", 0f, 1), Scene.Node(c, 1, "Bye.", 1f) };
             Scene.Set(c.Nodes[0], "m_actor", rex);
-            c.Nodes[0].DialogReference = ScriptableObject.Load<DialogReference>(r => { r.FMODName = "rex_hello"; r.DialogLength = 1f; r.SubtitleKey = "intro_line_1"; });
+            c.Nodes[0].DialogReference = Scene.Line("rex_hello", 2f);
+            c.Nodes[0].DialogReference.DialogLength = 1f;
+            c.Nodes[0].DialogReference.SubtitleKey = "intro_line_1";
         }, rex, root =>
         {
             Scene.Audio(root, voice);
@@ -151,7 +143,7 @@ public class DialogTests
     [Fact]
     public void AConversationStartsOnceAndNotWithoutAnEnterableFirstNode()
     {
-        var d = Build(c => c.Nodes = new List<ConversationNode> { Node(c, 0, "Hello.", 1f) });
+        var d = Build(c => c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Hello.", 1f) });
         d.Test.StartConversation();
         Assert.False(DialogSystemInternal.StartConversation(d.Conversation, out _));
         Assert.Equal(ConversationStartResult.Failed_Allready_Started, d.Controller.Start(0f, -1));
@@ -177,7 +169,7 @@ public class DialogTests
         door.ResetVariable();
         var d = Build(c =>
         {
-            c.Nodes = new List<ConversationNode> { Node(c, 0, "Knock.", 0.5f, 1, 2), Node(c, 1, "Come in.", 0.5f), Node(c, 2, "Nobody home.", 0.5f) };
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Knock.", 0.5f, 1, 2), Scene.Node(c, 1, "Come in.", 0.5f), Scene.Node(c, 2, "Nobody home.", 0.5f) };
             c.Nodes[0].GetConnection(1).Priority = 20;
             Gate(c.Nodes[1], new Logic_AndGate { ID = 0, Children = { 1, 2 } }, new CheckBoolVariable { ID = 1, Variable = door, IsTrue = true },
                 new Logic_OrGate { ID = 2, Children = { 3, 4 } }, new DummyCondition { ID = 3 }, new SimStatus { ID = 4, NodeID = 0, Condition = SimStatus.Status.Ever_Displayed });
@@ -191,10 +183,10 @@ public class DialogTests
     [Fact]
     public void EmptyGatesAndConversationChecksFollowTheirRules()
     {
-        var c = ScriptableObject.Load<Conversation>(x => x.Nodes = new List<ConversationNode> { Node(x, 0, "", 1f) });
+        var c = ScriptableObject.Load<Conversation>(x => x.Nodes = new List<ConversationNode> { Scene.Node(x, 0, "", 1f) });
         bool Passes(Condition condition)
         {
-            var node = Node(c, 1, "", 1f);
+            var node = Scene.Node(c, 1, "", 1f);
             Gate(node, condition);
             c.Nodes.Add(node);
             c.Initialize();
@@ -222,7 +214,7 @@ public class DialogTests
     {
         var d = Build(c =>
         {
-            c.Nodes = new List<ConversationNode> { Node(c, 0, "A long story.", 5f, 1), Node(c, 1, "More of it.", 5f), Node(c, 2, "In short: no.", 1f) };
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "A long story.", 5f, 1), Scene.Node(c, 1, "More of it.", 5f), Scene.Node(c, 2, "In short: no.", 1f) };
             Scene.Set(c, "m_skipConfigs", new[] { new SkipConfigurations { Skips = new[] { new SkipConfiguration { SkipType = SkipType.Fast, TargetNodeID = 2 } } } });
             Scene.Set(c.Nodes[0], "m_skipPreset", 0);
         });
@@ -247,7 +239,7 @@ public class DialogTests
     [Fact]
     public void StartingPartwayEntersTheNodeThatTimeFallsIn()
     {
-        var d = Build(c => c.Nodes = new List<ConversationNode> { Node(c, 0, "One.", 1f, 1), Node(c, 1, "Two.", 1f, 2), Node(c, 2, "Three.", 1f) });
+        var d = Build(c => c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "One.", 1f, 1), Scene.Node(c, 1, "Two.", 1f, 2), Scene.Node(c, 2, "Three.", 1f) });
         Assert.True(DialogSystemInternal.StartConversation(d.Conversation, out var controller, 1.5f));
         Assert.Equal("Two.", d.Subtitle);
         Assert.False(d.Shown(0));
@@ -265,7 +257,7 @@ public class DialogTests
     {
         var d = Build(c =>
         {
-            c.Nodes = new List<ConversationNode> { Node(c, 0, "Listen.", 1f, 1), Node(c, 1, "So...", 1f, 2), Node(c, 2, "Anyway.", 1f), Node(c, 3, "Hey!", 2f) };
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Listen.", 1f, 1), Scene.Node(c, 1, "So...", 1f, 2), Scene.Node(c, 2, "Anyway.", 1f), Scene.Node(c, 3, "Hey!", 2f) };
             Scene.Set(c.Nodes[1], "m_canInterrupt", true);
         });
         d.Test.StartConversation();
@@ -284,7 +276,7 @@ public class DialogTests
     [Fact]
     public void StoppingHidesTheLineAndTellsListenersButNotActors()
     {
-        var d = Build(c => c.Nodes = new List<ConversationNode> { Node(c, 0, "Hello.", 5f) });
+        var d = Build(c => c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Hello.", 5f) });
         d.Test.StartConversation();
         DialogSystemInternal.StopAllConversations(false);
         Assert.Null(d.Subtitle);
@@ -296,13 +288,13 @@ public class DialogTests
     public void AnActorTakesPartInOneConversationAtATime()
     {
         var npc = Actor(false);
-        var d = Build(c => c.Nodes = new List<ConversationNode> { Node(c, 0, "Hello.", 5f) }, npc);
+        var d = Build(c => c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Hello.", 5f) }, npc);
         d.Test.StartConversation();
         var other = ScriptableObject.Load<Conversation>(c =>
         {
             c.OnCreated(2);
             Scene.Set(c, "m_initNode", 0);
-            c.Nodes = new List<ConversationNode> { Node(c, 0, "Psst.", 5f) };
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Psst.", 5f) };
         });
         Assert.True(DialogSystemInternal.StartConversation(other, out var controller));
         Assert.True(DialogSystemInternal.IsActorInConversation(npc) && !other.currentParticipants.Contains(npc));
@@ -319,7 +311,7 @@ public class DialogTests
         var npc = Actor(false);
         var d = Build(c =>
         {
-            c.Nodes = new List<ConversationNode> { Node(c, 0, "Hello.", 1f, 1), Node(c, 1, "Bye.", 1f) };
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Hello.", 1f, 1), Scene.Node(c, 1, "Bye.", 1f) };
             c.Nodes.ForEach(n => Scene.Set(n, "m_actor", npc));
         }, npc);
         d.Test.StartConversation();
@@ -338,7 +330,7 @@ public class DialogTests
     {
         var d = Build(c =>
         {
-            c.Nodes = new List<ConversationNode> { Node(c, 0, "One.", 0.5f, 1), Node(c, 1, "Two.", 0.5f), Node(c, 33, "Never.", 1f) };
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "One.", 0.5f, 1), Scene.Node(c, 1, "Two.", 0.5f), Scene.Node(c, 33, "Never.", 1f) };
             c.CurrentNodeID = 33;
         });
         Assert.Same(d.Conversation, d.Database.GetConversationByID(1));
@@ -369,7 +361,7 @@ public class DialogTests
         var kept = ScriptableObject.Load<BoolVariable>(v => v.InitBoolValue = true);
         var d = Build(c =>
         {
-            c.Nodes = new List<ConversationNode> { Node(c, 0, "Take this.", 0.5f, 1, 2), Node(c, 1, "It opens.", 0.5f), Node(c, 2, "Locked.", 0.5f) };
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Take this.", 0.5f, 1, 2), Scene.Node(c, 1, "It opens.", 0.5f), Scene.Node(c, 2, "Locked.", 0.5f) };
             c.Nodes[0].Sequences.Add(new SetBoolVariable { Variable = key, IsTrue = true });
             c.Nodes[0].GetConnection(1).Priority = 20;
             Gate(c.Nodes[1], new CheckBoolVariable { ID = 0, Variable = key, IsTrue = true });

@@ -49,11 +49,6 @@ public class InputTests
         public bool Entered(int node) => Conversation.GetSimStatus(node, false);
     }
 
-    static ConversationNode Node(Conversation c, int id, string text)
-    {
-        return new ConversationNode(id, Vector2.zero, c) { DialogText = text, TextDisplayTime = 1f };
-    }
-
     /// <summary>
     /// A response menu (reply template, skip buttons) and a conversation whose first node asks
     /// the player, who takes part, to choose Left (node 1), Right (node 2) or Back (node 3). Runs
@@ -70,7 +65,7 @@ public class InputTests
             Scene.Set(c, "m_conversationID", 7);
             Scene.Set(c, "m_initNode", 0);
             Scene.Set(c, "m_participants", new List<DialogActor> { player });
-            c.Nodes = new List<ConversationNode> { Node(c, 0, "Which way?"), Node(c, 1, "Left."), Node(c, 2, "Right."), Node(c, 3, "Back.") };
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Which way?", 1f), Scene.Node(c, 1, "Left.", 1f), Scene.Node(c, 2, "Right.", 1f), Scene.Node(c, 3, "Back.", 1f) };
             Scene.Set(c.Nodes[0], "m_addChoice", new AddChoiceSetting { choicePreset = 0 });
             Scene.Set(c.Nodes[0], "m_waitForChoice", true);
             var choices = new[] { ("Left", 1), ("Right", 2), ("Back", 3) }.Select(x => new DialogChoice { Text = x.Item1, TargetNodeID = x.Item2 }).ToArray();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using FMODUnity;
 using HolyGoshDarn;
 using LanleRex;
 using ObvoLin.Audio;
@@ -88,9 +87,7 @@ public class LipsyncTests
 
     static AudioManagerInternal.DialogPlayData Line(string key, float length, LipsyncedAudio lipsync)
     {
-        RuntimeManager.AddAudioTableEntry(key, length);
-        var r = ScriptableObject.Load<DialogReference>(d => { d.FMODName = key; d.DialogLength = length; d.Lipsync = lipsync; });
-        return new AudioManagerInternal.DialogPlayData { Reference = r, SpeakerTypeInt = -1, Volume = 1f };
+        return new AudioManagerInternal.DialogPlayData { Reference = Scene.Line(key, length, lipsync), SpeakerTypeInt = -1, Volume = 1f };
     }
 
     static LipsyncedAudio Clip()
