@@ -20,7 +20,6 @@ namespace ObvoLin.Input {
             None, PC, Xbox, Switch, Playstation
         }
 
-        static KeyboardLayout m_keyboardLayout;
         public static KeyboardLayout keyboardLayout { get { return (KeyboardLayout)InputWrapper.keyboardLayout; } }
         static JoystickButtonMapping GetPCMap(KeyboardLayout l) {
             switch (l) {
