@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using FMODUnity;
 using ObvoLin;
 using ObvoLin.Audio;
 using ObvoLin.DialogSystem;
@@ -282,6 +283,33 @@ public class DialogTests
         Assert.Null(d.Subtitle);
         Assert.Equal("Stopped", d.Listener.Heard.Last());
         Assert.False(DialogSystemInternal.IsConversationActive(d.Conversation));
+    }
+
+    [Fact]
+    public void TheTestComponentStopsTheConversationItStarted()
+    {
+        var voice = ScriptableObject.Load<SpeakerType>(s => Scene.Set(s, "m_3dEventName", "event:/Voice"));
+        var rex = ScriptableObject.Load<DialogActor>(a => Scene.Set(a, "_speakerType", voice));
+        var d = Build(c =>
+        {
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Hello.", 5f) };
+            Scene.Set(c.Nodes[0], "m_actor", rex);
+            c.Nodes[0].DialogReference = Scene.Line("rex_hello", 5f);
+        }, rex, root =>
+        {
+            Scene.Audio(root, voice);
+            Scene.Set(Scene.Child(root, "Rex").AddComponent<DialogSpeaker>(), "m_actor", rex);
+        });
+        d.Test.StopConversation();
+        d.Test.StartConversation();
+        Scene.Run(1f);
+        Assert.Single(RuntimeManager.GetInstances("event:/Voice"));
+        d.Test.StopConversation();
+        Assert.Null(d.Subtitle);
+        Assert.Empty(RuntimeManager.GetInstances("event:/Voice"));
+        Engine.Frame();
+        Assert.False(DialogSystemInternal.IsConversationActive(d.Conversation));
+        Assert.Equal("Stopped", d.Listener.Heard.Last());
     }
 
     [Fact]

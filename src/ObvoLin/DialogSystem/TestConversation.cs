@@ -28,6 +28,10 @@ namespace ObvoLin.DialogSystem
 
         public void StopConversation()
         {
+            if (m_controller != null)
+            {
+                m_controller.Stop();
+            }
         }
     }
 }
