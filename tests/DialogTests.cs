@@ -85,6 +85,26 @@ public class DialogTests
         return d;
     }
 
+    /// <summary>
+    /// The scene with Rex, a voiced actor on event:/Voice, taking part and speaking node 0 with
+    /// this line through his DialogSpeaker.
+    /// </summary>
+    static Dialog BuildVoiced(Func<Conversation, List<ConversationNode>> nodes, DialogReference line)
+    {
+        var voice = ScriptableObject.Load<SpeakerType>(s => Scene.Set(s, "m_3dEventName", "event:/Voice"));
+        var rex = ScriptableObject.Load<DialogActor>(a => Scene.Set(a, "_speakerType", voice));
+        return Build(c =>
+        {
+            c.Nodes = nodes(c);
+            Scene.Set(c.Nodes[0], "m_actor", rex);
+            c.Nodes[0].DialogReference = line;
+        }, rex, root =>
+        {
+            Scene.Audio(root, voice);
+            Scene.Set(Scene.Child(root, "Rex").AddComponent<DialogSpeaker>(), "m_actor", rex);
+        });
+    }
+
     static string Capture(System.Action act)
     {
         TextWriter console = Console.Out;
@@ -120,20 +140,10 @@ public class DialogTests
     [Fact]
     public void AVoicedLineKeepsItsSubtitleUntilTheVoiceHasPlayed()
     {
-        var voice = ScriptableObject.Load<SpeakerType>(s => Scene.Set(s, "m_3dEventName", "event:/Voice"));
-        var rex = ScriptableObject.Load<DialogActor>(a => Scene.Set(a, "_speakerType", voice));
-        var d = Build(c =>
-        {
-            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "", 0f, 1), Scene.Node(c, 1, "Bye.", 1f) };
-            Scene.Set(c.Nodes[0], "m_actor", rex);
-            c.Nodes[0].DialogReference = Scene.Line("rex_hello", 2f);
-            c.Nodes[0].DialogReference.DialogLength = 1f;
-            c.Nodes[0].DialogReference.SubtitleKey = "intro_line_1";
-        }, rex, root =>
-        {
-            Scene.Audio(root, voice);
-            Scene.Set(Scene.Child(root, "Rex").AddComponent<DialogSpeaker>(), "m_actor", rex);
-        });
+        var line = Scene.Line("rex_hello", 2f);
+        line.DialogLength = 1f;
+        line.SubtitleKey = "intro_line_1";
+        var d = BuildVoiced(c => new List<ConversationNode> { Scene.Node(c, 0, "", 0f, 1), Scene.Node(c, 1, "Bye.", 1f) }, line);
         d.Test.StartConversation();
         Scene.Run(1.5f);
         Assert.Equal("Something is circling above the trees.", d.Subtitle);
@@ -288,18 +298,7 @@ public class DialogTests
     [Fact]
     public void TheTestComponentStopsTheConversationItStarted()
     {
-        var voice = ScriptableObject.Load<SpeakerType>(s => Scene.Set(s, "m_3dEventName", "event:/Voice"));
-        var rex = ScriptableObject.Load<DialogActor>(a => Scene.Set(a, "_speakerType", voice));
-        var d = Build(c =>
-        {
-            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Hello.", 5f) };
-            Scene.Set(c.Nodes[0], "m_actor", rex);
-            c.Nodes[0].DialogReference = Scene.Line("rex_hello", 5f);
-        }, rex, root =>
-        {
-            Scene.Audio(root, voice);
-            Scene.Set(Scene.Child(root, "Rex").AddComponent<DialogSpeaker>(), "m_actor", rex);
-        });
+        var d = BuildVoiced(c => new List<ConversationNode> { Scene.Node(c, 0, "Hello.", 5f) }, Scene.Line("rex_hello", 5f));
         d.Test.StopConversation();
         d.Test.StartConversation();
         Scene.Run(1f);
