@@ -151,6 +151,34 @@ public class DialogTests
         Assert.Equal("Bye.", d.Subtitle);
     }
 
+    /// <summary>Node 0 shows "Caw!" for 0.5 s, then its Show Subtitle step a localized line for 1 s.</summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AShowSubtitleStepShowsItsLineForItsTimeThenTheNodeMovesOn(bool stop)
+    {
+        var step = new General_ShowSubtitle { DisplayTime = 1f, Text = ScriptableObject.Load<TextReference>(t => t.Key = "bird_warning") };
+        Scene.Set(step, "m_startTime", 0.5f);
+        var d = Build(c =>
+        {
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "Caw!", 0.5f, 1), Scene.Node(c, 1, "Bye.", 1f) };
+            c.Nodes[0].Sequences.Add(step);
+        });
+        d.Test.StartConversation();
+        Scene.Run(0.6f);
+        Assert.Equal("Look out, the bird is diving!", d.Subtitle);
+        if (stop)
+        {
+            d.Test.StopConversation();
+            Assert.Null(d.Subtitle);
+            return;
+        }
+        Scene.Run(0.8f);
+        Assert.False(d.Shown(1));
+        Scene.Run(0.2f);
+        Assert.Equal("Bye.", d.Subtitle);
+    }
+
     [Fact]
     public void AConversationStartsOnceAndNotWithoutAnEnterableFirstNode()
     {
