@@ -270,6 +270,22 @@ public class InputTests
         Assert.NotNull(InputWrapper.VibrateController(Rumble(priority: -1)));   // the finished one no longer outranks
     }
 
+    [Fact]
+    public void ARumbleAskedForWithItsOwnTimeRunsForThatTime()
+    {
+        StartInput();
+        ActivePad();
+        var cref = InputWrapper.VibrateController(Rumble(), 2f);
+
+        Scene.Frames(90);   // past the RumbleData's 1 s
+        Assert.True(cref.ShouldPlay);
+        Assert.Null(InputWrapper.VibrateController(Rumble(priority: -1)));
+
+        Scene.Frames(40);
+        Assert.False(cref.ShouldPlay);
+        Assert.NotNull(InputWrapper.VibrateController(Rumble(priority: -1)));
+    }
+
     [Theory]
     [InlineData(1, 1, true)]    // lower priority in the same group is refused
     [InlineData(1, 2, false)]   // equal priority plays along

@@ -314,13 +314,13 @@ namespace ObvoLin.Input
 					cref.SetVibration(data);
 					vibrationReference.Add(cref);
 					// Needs m_instance; calling this before any InputWrapper has woken throws.
-					m_instance.StartCoroutine(m_instance.VibrateController(cref, data));
+					m_instance.StartCoroutine(m_instance.VibrateController(cref, data, time));
 				}
 			}
 			return cref;
 		}
 
-		IEnumerator VibrateController(ControllerVibrationReference cref, RumbleData data)
+		IEnumerator VibrateController(ControllerVibrationReference cref, RumbleData data, float time)
 		{
 			float t = 0;
 			// A non-looped Switch rumble is dropped at once and not timed here.
@@ -332,7 +332,7 @@ namespace ObvoLin.Input
 					yield break;
 				}
 			}
-			while(t < data.Time)
+			while(t < time)
 			{
 				if(cref.isValid() == false)
 				{
