@@ -244,7 +244,6 @@ public class LipsyncTests
         prefab.SetActive(false);
         var face = Face(prefab.transform, null);
         var target = Target();
-        target.Initialize();
         var clip = Clip();
 
         face.InitializeFromEditor(target);

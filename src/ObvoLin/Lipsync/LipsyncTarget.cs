@@ -6,8 +6,8 @@ using UnityEngine;
 namespace ObvoLin.Lipsync {
     /// <summary>
     /// Maps one character rig: lip codes and expression IDs to its animation names, its pupil slots and
-    /// look-at constraints, and the eye center the look directions are measured from. Call Initialize
-    /// before the TryGet lookups.
+    /// look-at constraints, and the eye center the look directions are measured from. The TryGet
+    /// lookups are ready once the asset is loaded.
     /// </summary>
     [CreateAssetMenu(menuName = "ObvoLin/Lipsync/LipsyncTarget")]
     public class LipsyncTarget : ScriptableObject {
@@ -53,6 +53,13 @@ namespace ObvoLin.Lipsync {
 
         public bool hasPupils {
             get { return Pupils.Length > 0; }
+        }
+
+        /// <summary>
+        /// Readies the lookups whenever the asset is loaded, so the editor preview finds them too.
+        /// </summary>
+        private void OnEnable() {
+            Initialize();
         }
 
         /// <summary>
