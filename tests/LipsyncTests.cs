@@ -262,6 +262,28 @@ public class LipsyncTests
         Assert.Equal((null, 1f), (Mouth(face), Skel(face).skeleton.FindBone("pupilL").ScaleX));
     }
 
+    // A seek past the blends of a timed expression and a timed dart shows where they end: pupil size
+    // 0.8 (scale 1.3) and the look bone 0.2 below the eye center.
+    [Fact]
+    public void PreviewSeekPastTimedFramesShowsTheirEnd()
+    {
+        Application.isPlaying = false;
+        var prefab = new GameObject("prefab");
+        prefab.SetActive(false);
+        var face = Face(prefab.transform, null);
+        var clip = Clip();
+        clip.ExpressionList[0].SetInstant = false;
+        clip.ExpressionList[0].Length = 3;
+        var dart = clip.AddEyeDart(3);
+        dart.Length = 3;
+        dart.Direction = new Vector2(0f, -1f);
+
+        face.InitializeFromEditor(Target());
+        face.UpdatePreviewEditor(clip, 1f, true);
+        face.UpdateLipsyncEditor(0f, true);
+        Assert.Equal((1.3f, (0f, 2.3f)), (Skel(face).skeleton.FindBone("pupilL").ScaleX, Pos(face, "look")));
+    }
+
     // Job 14: the eye center is at (0, 2.5); the look bone goes 0.2 from it toward the target and the
     // pupils follow it with their offsets.
     [Fact]
@@ -280,6 +302,12 @@ public class LipsyncTests
         dialogActor.ResetLookTargets();
         Engine.Frame();
         Assert.Equal((-0.3f, 2.5f), Pos(face, "pupilL"));
+
+        // A rebuilt skeleton has new bones and constraints, which the look-at finds again.
+        Skel(face).Initialize(true);
+        dialogActor.LookPrimary(new Vector3(10f, 2.5f, 0f));
+        Engine.Frame();
+        Assert.Equal((0.2f, 2.5f), Pos(face, "look"));
     }
 
     [Theory]

@@ -333,11 +333,13 @@ namespace HolyGoshDarn
         }
 
         /// <summary>
-        /// A rebuild can replace the skeleton's slot objects, so pupil slots are looked up again.
+        /// A rebuild can replace the skeleton's objects, so pupil slots, look-at constraints and the
+        /// eye center are looked up again.
         /// </summary>
         private void OnSkeletonRebuild(SkeletonRenderer skeletonRenderer)
         {
             InitializePupils();
+            InitializeLookAt();
         }
 
         private void OnSkeletonUpdateComplete(ISkeletonAnimation obj)
@@ -601,6 +603,7 @@ namespace HolyGoshDarn
                         var lerp = Mathf.Clamp01((t - start) / (end - start));
                         SetPupil(Mathf.Lerp(initPupil, _currentExpressionFrame.PupilSize, lerp));
                     }
+                    else SetPupil(_currentExpressionFrame.PupilSize);
                 }
                 else
                 {
@@ -648,6 +651,7 @@ namespace HolyGoshDarn
                                 var lerp = Mathf.Clamp01((t - start) / (end - start));
                                 dartTarget.Direction = Vector2.Lerp(prevDir, _currentEyeDartFrame.Direction, lerp);
                             }
+                            else dartTarget.Direction = _currentEyeDartFrame.Direction;
                         }
 
                         dartTarget.IsValid = true;
