@@ -156,6 +156,11 @@ public class AudioTests
         Scene.Frames(1);
         Assert.True(second.isFinished);
         Assert.Empty(RuntimeManager.GetInstances(Voice3D));
+
+        // A line whose sound no loaded table holds never plays, and is finished all the same.
+        var missing = Say(ScriptableObject.Load<DialogReference>(r => { r.FMODName = "missing"; r.DialogLength = 1f; }));
+        Scene.Frames(2);
+        Assert.True(missing.isFinished);
     }
 
     [Fact]

@@ -386,7 +386,7 @@ public class DialogTests
         var d = Build(c =>
         {
             c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "One.", 0.5f, 1), Scene.Node(c, 1, "Two.", 0.5f), Scene.Node(c, 33, "Never.", 1f) };
-            c.CurrentNodeID = 33;
+            c.CurrentNodeID = 1;
         });
         Assert.Same(d.Conversation, d.Database.GetConversationByID(1));
         Assert.Null(d.Database.GetConversationByID(2));
@@ -429,6 +429,28 @@ public class DialogTests
         Assert.False(key.boolValue || kept.boolValue);
         VariableLookup.ResetVariables(true);
         Assert.True(kept.boolValue);
+    }
+
+    // A copy of a node keeps its steps' chain: the bool is set once the delay it follows is over.
+    [Fact]
+    public void ACopiedNodeSetsItsBoolAfterTheStepItIsChainedTo()
+    {
+        var key = ScriptableObject.Load<BoolVariable>(v => v.ResetOnCycleReset = true);
+        var d = Build(c =>
+        {
+            var source = Scene.Node(c, 5, "Wait.", 2f);
+            source.Sequences.Add(new General_DelaySequence { Delay = 1f });
+            source.Sequences.Add(new SetBoolVariable { Variable = key, IsTrue = true, ChainAfter = 0 });
+            source.Sequences[0].SetID(0);
+            source.Sequences[1].SetID(1);
+            c.Nodes = new List<ConversationNode> { Scene.Node(c, 0, "", 0f) };
+            c.Nodes[0].CopyValues(source);
+        });
+        d.Test.StartConversation();
+        Scene.Run(0.5f);
+        Assert.False(key.boolValue);
+        Scene.Run(0.6f);
+        Assert.True(key.boolValue);
     }
 
     // Inventory --------------------------------------------------------------------------------

@@ -44,6 +44,7 @@ public class InputTests
     class Dialog
     {
         public Conversation Conversation;
+        public ConversationController Controller;
         public ResponseMenu Menu;
         public List<ResponseMenuItem> Items => Scene.Get<List<ResponseMenuItem>>(Menu, "m_responseItemInstances");
         public bool Entered(int node) => Conversation.GetSimStatus(node, false);
@@ -51,8 +52,8 @@ public class InputTests
 
     /// <summary>
     /// A response menu (reply template, skip buttons) and a conversation whose first node asks
-    /// the player, who takes part, to choose Left (node 1), Right (node 2) or Back (node 3). Runs
-    /// until the replies are shown.
+    /// the player, who takes part, to choose Left (node 1), Right (node 2) or Back (node 3); node 2
+    /// offers the one reply Onward (node 3). Runs until the replies are shown.
     /// </summary>
     static Dialog BuildDialog()
     {
@@ -69,16 +70,18 @@ public class InputTests
             Scene.Set(c.Nodes[0], "m_addChoice", new AddChoiceSetting { choicePreset = 0 });
             Scene.Set(c.Nodes[0], "m_waitForChoice", true);
             var choices = new[] { ("Left", 1), ("Right", 2), ("Back", 3) }.Select(x => new DialogChoice { Text = x.Item1, TargetNodeID = x.Item2 }).ToArray();
-            Scene.Set(c, "m_choiceConfigurations", new[] { new DialogChoiceConfiguration { ID = 0, Choices = choices } });
+            Scene.Set(c.Nodes[2], "m_addChoice", new AddChoiceSetting { choicePreset = 1 });
+            var onward = new[] { new DialogChoice { Text = "Onward", TargetNodeID = 3 } };
+            Scene.Set(c, "m_choiceConfigurations", new[] { new DialogChoiceConfiguration { ID = 0, Choices = choices }, new DialogChoiceConfiguration { ID = 1, Choices = onward } });
         });
         var system = Scene.Child(ui, "DialogSystem").AddComponent<ObvoLin.DialogSystem.DialogSystem>();
         system.Database = ScriptableObject.Load<ConversationDatabase>(d => d.Conversations.Add(conversation));
         ui.SetActive(true);
         Engine.Frame();
 
-        Assert.True(DialogSystemInternal.StartConversation(conversation, out _));
+        Assert.True(DialogSystemInternal.StartConversation(conversation, out var controller));
         Engine.Frame();
-        return new Dialog { Conversation = conversation, Menu = menu };
+        return new Dialog { Conversation = conversation, Controller = controller, Menu = menu };
     }
 
     [Fact]
@@ -108,6 +111,28 @@ public class InputTests
         Press(Action.UISubmit);
         Engine.Frame();
 
+        Assert.True(d.Entered(2));
+        // Node 2's one reply reuses a pooled item, which keeps no links to the hidden ones.
+        Engine.Frame();
+        Press(Action.UIVertical, -1f);
+        Press(Action.UISubmit);
+        Engine.Frame();
+        Assert.True(d.Entered(3));
+    }
+
+    // An interruption that runs while the replies show neither takes the reply nor jumps to it.
+    [Fact]
+    public void OnlyTheBranchShowingTheRepliesTakesTheChosenOne()
+    {
+        var d = BuildDialog();
+        Scene.Set(d.Conversation.Nodes[0], "m_canInterrupt", true);
+        d.Conversation.Nodes.Add(Scene.Node(d.Conversation, 4, "Hey!", 0.5f, 1));
+        d.Controller.Interrupt(4);
+        Press(Action.UIVertical, -1f);   // Left -> Right
+        Press(Action.UISubmit);
+        Scene.Run(1f);
+
+        Assert.True(d.Entered(1));
         Assert.True(d.Entered(2));
     }
 

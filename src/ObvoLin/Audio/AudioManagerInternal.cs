@@ -510,8 +510,17 @@ namespace ObvoLin.Audio
                 }
                 case EVENT_CALLBACK_TYPE.DESTROYED:
                 {
-                    // Last callback for the instance. It frees the handles allocated in
-                    // PlayDialogInternal, so user data must not be read after this.
+                    // Last callback for the instance. A sound that never played, or was stopped
+                    // before it did, sent no SOUND_STOPPED, so Stopped is queued here too; an ID
+                    // already dropped is ignored.
+                    if (userDialog.NotifyIndex != 0)
+                        m_queuedCallbacks.Add(new CallbackData(userDialog.NotifyIndex, new CallbackEventData()
+                        {
+                            EventType = NotifyEventType.Stopped,
+                            EventName = resourceName
+                        }));
+                    // It frees the handles allocated in PlayDialogInternal, so user data must not
+                    // be read after this.
                     ResourceHandle.Free();
                     userHandle.Free();
 

@@ -284,8 +284,11 @@ namespace ObvoLin.DialogSystem
 			if(CurrentNodeID < 0)
 				return;
 
-			// One int holds 32 flags; CurrentNodeID 40 gives ceil(41/32) = 2 ints, 64 bits.
-			int size = Mathf.CeilToInt((CurrentNodeID + 1)/32f);
+			// One int holds 32 flags; a largest node ID of 40 gives ceil(41/32) = 2 ints, 64 bits.
+			int maxNodeID = CurrentNodeID;
+			for(int i = 0; i < Nodes.Count; i++)
+				maxNodeID = Mathf.Max(maxNodeID, Nodes[i].NodeID);
+			int size = Mathf.CeilToInt((maxNodeID + 1)/32f);
 			ConversationSaveData savedata = new ConversationSaveData();
 			System.Collections.BitArray t = new System.Collections.BitArray(size * 32);
 			for(int i = 0; i < Nodes.Count; i++)

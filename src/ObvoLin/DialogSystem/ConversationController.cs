@@ -330,8 +330,8 @@ namespace ObvoLin.DialogSystem
         }
 
         /// <summary>
-        /// Forwarded to all branches; only those that see displayingChoices set will take it, so
-        /// the flag is cleared after the loop.
+        /// Forwarded to all branches; only the one on the node that showed the choices takes it,
+        /// while displayingChoices is set, so the flag is cleared after the loop.
         /// </summary>
         public void OnChoiceSelected(DialogChoice selection, int nodeID)
         {
@@ -737,7 +737,7 @@ namespace ObvoLin.DialogSystem
                 // Check if text should be displayed/faded out
                 if (scrubbed)
                 {
-                    if (m_node.hasDialogReference && m_nodeLocalTime >= m_node.DialogReference.DialogLength)
+                    if (m_node.hasDialogReference && m_nodeLocalTime >= m_node.textEndTime)
                     {
                         m_textDisplayStarted = true;
                         m_textFinished = true;
@@ -1156,12 +1156,12 @@ namespace ObvoLin.DialogSystem
             }
 
             /// <summary>
-            /// Ignored unless the controller is currently showing choices, so stray or late
-            /// selections have no effect.
+            /// Ignored unless the controller is currently showing choices for this branch's node,
+            /// so stray or late selections and other branches have no effect.
             /// </summary>
             public void OnChoiceSelected(DialogChoice selection, int nodeId)
             {
-                if (m_controller.displayingChoices)
+                if (m_controller.displayingChoices && m_currentNode != null && m_currentNode.node.NodeID == nodeId)
                 {
                     m_choiceSelected = true;
                     m_selectedChoice = selection;

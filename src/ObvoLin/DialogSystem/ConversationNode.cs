@@ -484,6 +484,7 @@ namespace ObvoLin.DialogSystem
 
             m_actor = copyFrom.Actor;
 			m_skipPreset = copyFrom.skipPreset;
+            m_canInterrupt = copyFrom.canInterrupt;
 			m_addChoice = copyFrom.m_addChoice;
 			m_removeChoice = copyFrom.m_removeChoice;
             m_waitForChoice = copyFrom.waitForChoice;

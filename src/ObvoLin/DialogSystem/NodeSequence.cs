@@ -125,6 +125,7 @@ namespace ObvoLin.DialogSystem
         public void CopyValues(NodeSequence copyFrom)
         {
             m_startTime = copyFrom.m_startTime;
+            ChainAfter = copyFrom.ChainAfter;
             m_chainAfter = copyFrom.m_chainAfter;
             m_sequenceID = copyFrom.m_sequenceID;
 

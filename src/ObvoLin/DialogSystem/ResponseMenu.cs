@@ -182,7 +182,8 @@ namespace ObvoLin.DialogSystem
             }
 
             // Links navigation in a ring: with three items, down from the last goes to the first
-            // and up from the first goes to the last. A single item gets no links.
+            // and up from the first goes to the last. A single item gets no links, and one reused
+            // from the pool drops those it had.
             if (m_responseItemInstances.Count > 1)
             {
                 for (int a = 0; a < m_responseItemInstances.Count; a++)
@@ -191,6 +192,11 @@ namespace ObvoLin.DialogSystem
                     m_responseItemInstances[a].SetSelectableDown(next);
                     next.SetSelectableUp(m_responseItemInstances[a]);
                 }
+            }
+            else if (m_responseItemInstances.Count == 1)
+            {
+                m_responseItemInstances[0].SetSelectableDown(null);
+                m_responseItemInstances[0].SetSelectableUp(null);
             }
 
             if (m_responseItemInstances.Count > 0)
