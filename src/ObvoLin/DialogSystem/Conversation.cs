@@ -290,24 +290,24 @@ namespace ObvoLin.DialogSystem
 				maxNodeID = Mathf.Max(maxNodeID, Nodes[i].NodeID);
 			int size = Mathf.CeilToInt((maxNodeID + 1)/32f);
 			ConversationSaveData savedata = new ConversationSaveData();
-			System.Collections.BitArray t = new System.Collections.BitArray(size * 32);
+			System.Collections.BitArray bits = new System.Collections.BitArray(size * 32);
 			for(int i = 0; i < Nodes.Count; i++)
-				t.Set(Nodes[i].NodeID, Nodes[i].nodeEverDisplayed);
+				bits.Set(Nodes[i].NodeID, Nodes[i].nodeEverDisplayed);
 			savedata.SimStatus = new int[size];
-			t.CopyTo(savedata.SimStatus, 0);
+			bits.CopyTo(savedata.SimStatus, 0);
 
 			string savestr = JsonUtility.ToJson(savedata);
 			Debug.Log(name);
 			Debug.Log(savestr);
 
 			// Reads the JSON back and logs each node's flag.
-			var o = new ConversationSaveData();
-			JsonUtility.FromJsonOverwrite(savestr, o);
-			var r = new System.Collections.BitArray(o.SimStatus);
+			var loaded = new ConversationSaveData();
+			JsonUtility.FromJsonOverwrite(savestr, loaded);
+			var loadedBits = new System.Collections.BitArray(loaded.SimStatus);
 			for(int i = 0; i < Nodes.Count; i++)
 			{
-				if(Nodes[i].NodeID < r.Length)
-					Debug.Log(Nodes[i].NodeID + " : " + r.Get(Nodes[i].NodeID).ToString());
+				if(Nodes[i].NodeID < loadedBits.Length)
+					Debug.Log(Nodes[i].NodeID + " : " + loadedBits.Get(Nodes[i].NodeID).ToString());
 			}
 		}
 	}

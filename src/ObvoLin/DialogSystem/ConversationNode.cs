@@ -228,7 +228,7 @@ namespace ObvoLin.DialogSystem
         {
             get
             {
-                return (bool)LocalizedText || (UseTextFromDialog && DialogReference != null);
+                return LocalizedText || (UseTextFromDialog && DialogReference != null);
             }
         }
 
@@ -243,7 +243,7 @@ namespace ObvoLin.DialogSystem
                     return DialogReference.SubtitleKey;
                 }
 
-                if (!(bool)LocalizedText)
+                if (!LocalizedText)
                 {
                     return DialogText;
                 }
@@ -507,9 +507,6 @@ namespace ObvoLin.DialogSystem
 	[System.Serializable]
 	public class Connection
 	{
-		/// <summary>
-		/// Priority starts at 10; this file does not use it.
-		/// </summary>
 		public int NodeID = -1;
         private Conversation m_conversation;
         public uint Priority = 10;

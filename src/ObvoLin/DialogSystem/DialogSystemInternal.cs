@@ -12,7 +12,7 @@ namespace ObvoLin.DialogSystem
     {
         private static ConversationDatabase m_database;
         private static ResponseMenu m_responseMenu;
-        private static SubtitleView m_subtitles;
+        private static SubtitleView m_subtitleView;
 
         public static void RegisterResponseMenu(ResponseMenu r)
         {
@@ -21,7 +21,7 @@ namespace ObvoLin.DialogSystem
 
         public static void RegisterSubtitleView(SubtitleView r)
         {
-            m_subtitles = r;
+            m_subtitleView = r;
         }
 
         public static void Init(ConversationDatabase db)
@@ -200,18 +200,18 @@ namespace ObvoLin.DialogSystem
         public static int DisplaySubtitle(Subtitle s)
         {
             // A return value of 0 means no subtitle view was registered.
-            if (m_subtitles)
+            if (m_subtitleView)
             {
-                return m_subtitles.DisplaySubtitle(s);
+                return m_subtitleView.DisplaySubtitle(s);
             }
             return 0;
         }
 
         public static void HideSubtitle(int id)
         {
-            if (m_subtitles)
+            if (m_subtitleView)
             {
-                m_subtitles.HideSubtitle(id);
+                m_subtitleView.HideSubtitle(id);
             }
         }
         #endregion

@@ -72,9 +72,9 @@ namespace ObvoLin.DialogSystem
         {
             if (copyFrom is PlayDialog)
             {
-                var fassoc = copyFrom as PlayDialog;
-                Actor = fassoc.Actor;
-                Dialog = fassoc.Dialog;
+                var p = copyFrom as PlayDialog;
+                Actor = p.Actor;
+                Dialog = p.Dialog;
             }
         }
     }

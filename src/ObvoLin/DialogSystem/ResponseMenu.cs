@@ -117,7 +117,7 @@ namespace ObvoLin.DialogSystem
                         m_skipSlow.SetActive(true);
                         break;
                     case SkipType.ToThePoint:
-                        m_skipToPoint.SetActive(true); ;
+                        m_skipToPoint.SetActive(true);
                         break;
                 }
             }
@@ -147,13 +147,13 @@ namespace ObvoLin.DialogSystem
             // node's choices stay.
             if (m_isVisible)
             {
-                Debug.LogError($"Response menu already active");
+                Debug.LogError("Response menu already active");
                 return;
             }
 
             // Saved for ResponseSelected, which reports the choice against this node.
             m_nodeID = nodeID;
-            m_conversation = controller;
+            m_controller = controller;
 
             BuildResponses(choices);
 
@@ -229,25 +229,25 @@ namespace ObvoLin.DialogSystem
             m_responseItemInstances.Add(instance);
         }
 
-        ConversationController m_conversation;
+        ConversationController m_controller;
         int m_nodeID;
 
         public void Close()
         {
-            m_conversation = null;
+            m_controller = null;
             m_selectionGroup.SetCurrentSelected(null, true);
             SetVisible(false);
         }
 
         public void ResponseSelected(DialogChoice c)
         {
-            // The controller is held locally because Close clears m_conversation. Closing before
+            // The controller is held locally because Close clears m_controller. Closing before
             // OnChoiceSelected lets the controller open a new menu without hitting the
             // already-active check. m_nodeID survives Close.
-            var conv = m_conversation;
+            var controller = m_controller;
             Close();
 
-            conv.OnChoiceSelected(c, m_nodeID);
+            controller.OnChoiceSelected(c, m_nodeID);
             for (int a = 0; a < _listeners.Count; a++)
             {
                 _listeners[a].ResponseSelected(c);

@@ -78,7 +78,7 @@ namespace ObvoLin.DialogSystem
             {
                 _queuedSubtitles.Remove(id);
             }
-            bool v = false;
+            bool anyVisible = false;
             for(int a=0; a<m_subtitles.Length; a++)
             {
                 if (m_subtitles[a].subtitleID == id)
@@ -86,9 +86,9 @@ namespace ObvoLin.DialogSystem
                     m_subtitles[a].SetVisible(false);
                 }
                 // The group stays visible while any slot is still showing.
-                v |= m_subtitles[a].isVisible;
+                anyVisible |= m_subtitles[a].isVisible;
             }
-            SetVisible(v);
+            SetVisible(anyVisible);
         }
     }
 }
