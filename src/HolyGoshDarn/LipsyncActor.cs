@@ -212,20 +212,20 @@ namespace HolyGoshDarn
             SetLips((byte)s);
         }
 
-        public override void SetExpression(int   l, float mix, float p)
+        public override void SetExpression(int expression, float mix, float p)
         {
-            SetExpression(l, mix);
+            SetExpression(expression, mix);
             SetPupil(p);
         }
 
-        public override void SetExpression(int l, float mix)
+        public override void SetExpression(int expression, float mix)
         {
             if (!_currentTarget)
             {
                 return;
             }
 
-            if (_currentTarget.TryGetExpression(l, out var e))
+            if (_currentTarget.TryGetExpression(expression, out var e))
             {
                 // The mix duration only affects the blend from whatever animation was already on
                 // the expression track.
@@ -233,13 +233,13 @@ namespace HolyGoshDarn
             }
         }
 
-        public override void SetGesture(int l, float mix) { }
+        public override void SetGesture(int gesture, float mix) { }
 
         /// <summary>
         /// Unlike the other setters this does not check _currentTarget for null, so it needs a
         /// target assigned first.
         /// </summary>
-        public override void SetPupil   (float l)
+        public override void SetPupil(float size)
         {
             if (!_currentTarget.hasPupils)
             {
@@ -248,7 +248,7 @@ namespace HolyGoshDarn
 
             // Example: with the clamp, an input of 1.4 is stored as 1 before the target maps it to
             // a bone scale.
-            _pupilSize     = Mathf.Clamp01(l);
+            _pupilSize     = Mathf.Clamp01(size);
             _pupilRealSize = _currentTarget.GetPupilSize(_pupilSize);
         }
 
@@ -305,8 +305,7 @@ namespace HolyGoshDarn
             // have no bone to measure from.
             if (m_skeleton.skeleton.FindSlotIndex(_currentTarget.EyeCenter) >= 0)
             {
-                var s = m_skeleton.skeleton.FindSlot(_currentTarget.EyeCenter);
-                _eyeCenterBone = s.Bone;
+                _eyeCenterBone = m_skeleton.skeleton.FindSlot(_currentTarget.EyeCenter).Bone;
             }
         }
 
@@ -551,13 +550,13 @@ namespace HolyGoshDarn
         /// <summary>
         /// Each channel keeps its own index, so they advance independently from the same time t.
         /// </summary>
-        public override void SampleLipsync(LipsyncedAudio l, float t, bool instant)
+        public override void SampleLipsync(LipsyncedAudio a, float t, bool instant)
         {
-            SampleLips(l,t,instant);
-            SampleExpression(l,t,instant);
+            SampleLips(a,t,instant);
+            SampleExpression(a,t,instant);
 
-            SampleEyeDart(l,t,instant);
-            SampleGestures(l,t,instant);
+            SampleEyeDart(a,t,instant);
+            SampleGestures(a,t,instant);
         }
 
         public void SampleLips(LipsyncedAudio a, float t, bool instant)
@@ -566,9 +565,7 @@ namespace HolyGoshDarn
             // backward in the preview.
             if (a.ShouldUpdateLips(t, instant ? -1 : _currentIndexLips, out _currentIndexLips))
             {
-                var lips = a.GetLipsByte(_currentIndexLips);
-
-                SetLips(lips);
+                SetLips(a.GetLipsByte(_currentIndexLips));
             }
         }
 
@@ -706,13 +703,13 @@ namespace HolyGoshDarn
             }
         }
 
-        public override void UpdatePreviewEditor(LipsyncedAudio l, float t, bool instant)
+        public override void UpdatePreviewEditor(LipsyncedAudio a, float t, bool instant)
         {
-            SampleLips(l, t, instant);
-            SampleExpression(l, t, instant);
+            SampleLips(a, t, instant);
+            SampleExpression(a, t, instant);
 
-            SampleEyeDart(l, t, instant);
-            SampleGestures(l, t, instant);
+            SampleEyeDart(a, t, instant);
+            SampleGestures(a, t, instant);
         }
 
         public override void PreviewEyeDart(Vector2 dir)
@@ -753,9 +750,9 @@ namespace HolyGoshDarn
 
                         for (var i = 0; i < _currentTarget.PreviewSkins.Length; i++)
                         {
-                            var target = m_skeleton.skeletonDataAsset.GetSkeletonData(true).FindSkin(_currentTarget.PreviewSkins[i]);
+                            var skin = m_skeleton.skeletonDataAsset.GetSkeletonData(true).FindSkin(_currentTarget.PreviewSkins[i]);
 
-                            preview.AddSkin(target);
+                            preview.AddSkin(skin);
                         }
 
                         m_skeleton.skeleton.SetSkin(preview);
@@ -822,20 +819,19 @@ namespace HolyGoshDarn
 
         private void SetLookTargetWorld(Vector3 target)
         {
-            // Despite the name this is the eye center's world position, the point the direction to
-            // the target is measured from.
-            var skeletonSpaceCenter  = _eyeCenter.GetWorldPosition(_eyeCenterBone, m_skeleton.transform);
-            var objectSpaceCenter    = _eyeCenterBone.GetSkeletonSpacePosition() + new Vector2(_eyeCenter.X, _eyeCenter.Y);
-            var dir                  = target - skeletonSpaceCenter;
+            // The direction to the target is measured from the eye center's world position.
+            var worldCenter           = _eyeCenter.GetWorldPosition(_eyeCenterBone, m_skeleton.transform);
+            var skeletonSpacePosition = _eyeCenterBone.GetSkeletonSpacePosition() + new Vector2(_eyeCenter.X, _eyeCenter.Y);
+            var dir                   = target - worldCenter;
             // Only the toward-camera part of z is kept and scaled; positive z is dropped. It
             // shortens the 2D part after normalizing, so targets closer to the camera pull the
             // pupils less far from center.
-            dir.z                    = Mathf.Min(dir.z, 0f) * _currentTarget.LookZMultiplier;
-            objectSpaceCenter        += (Vector2)dir.normalized * _currentTarget.EyeCenterMultiplier;
+            dir.z                     = Mathf.Min(dir.z, 0f) * _currentTarget.LookZMultiplier;
+            skeletonSpacePosition     += (Vector2)dir.normalized * _currentTarget.EyeCenterMultiplier;
 
             for (var i = 0; i < _lookAtConstraints.Length; i++)
             {
-                _lookAtConstraints[i].Target.SetPositionSkeletonSpace(objectSpaceCenter);
+                _lookAtConstraints[i].Target.SetPositionSkeletonSpace(skeletonSpacePosition);
                 _lookAtConstraints[i].MixX = _lookAtConstraints[i].MixY = 1f;
             }
 

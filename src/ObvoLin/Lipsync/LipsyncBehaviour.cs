@@ -36,14 +36,14 @@ namespace ObvoLin.Lipsync {
         /// <summary>
         /// p is the pupil size in 0..1.
         /// </summary>
-        public virtual void SetExpression(int l, float mix, float p) {
-            SetExpression(l, mix);
+        public virtual void SetExpression(int expression, float mix, float p) {
+            SetExpression(expression, mix);
             SetPupil(p);
         }
 
-        public abstract void SetExpression(int l, float mix);
-        public abstract void SetGesture(int l, float mix);
-        public abstract void SetPupil(float l);
+        public abstract void SetExpression(int expression, float mix);
+        public abstract void SetGesture(int gesture, float mix);
+        public abstract void SetPupil(float size);
 
         public abstract void LookPrimary(Transform p);
         public abstract void LookPrimary(Vector3 p);
@@ -56,12 +56,12 @@ namespace ObvoLin.Lipsync {
         /// <summary>
         /// t is the playback time in seconds; instant means a jump, not a step of playback.
         /// </summary>
-        public abstract void SampleLipsync(LipsyncedAudio l, float t, bool instant);
+        public abstract void SampleLipsync(LipsyncedAudio a, float t, bool instant);
         public abstract void SampleLastFrame(LipsyncedAudio a);
 
         public abstract void InitializeFromEditor(LipsyncTarget t);
         public abstract void ResetPreview(bool resetRig);
-        public abstract void UpdatePreviewEditor(LipsyncedAudio l, float t, bool instant);
+        public abstract void UpdatePreviewEditor(LipsyncedAudio a, float t, bool instant);
         public abstract void PreviewEyeDart(Vector2 dir);
         public abstract void SetLipsEditor(byte l, bool instant, bool useDefaultTrack = false);
         public abstract void UpdateLipsyncEditor(float delta, bool instant);

@@ -233,14 +233,14 @@ namespace ObvoLin.Lipsync {
 
         /// <summary>
         /// Spans are treated as closed [Frame, Frame+Length] on both sides, so spans that only
-        /// touch count as overlapping. currentFrame is an index into the list, skipped so an entry
+        /// touch count as overlapping. ignoreIndex is an index into the list, skipped so an entry
         /// does not clash with itself. Pass -1 to check every entry.
         /// </summary>
-        public bool IsExpressionTimeOverlaping(out int index, int currentFrame, int frame, int length) {
+        public bool IsExpressionTimeOverlaping(out int index, int ignoreIndex, int frame, int length) {
             int endFrame = frame + length;
             for (int i = 0; i < ExpressionList.Count; i++) {
-                if (currentFrame >= 0) {
-                    if (currentFrame == i) continue;
+                if (ignoreIndex >= 0) {
+                    if (ignoreIndex == i) continue;
                 }
 
                 int start = ExpressionList[i].Frame;
@@ -405,11 +405,11 @@ namespace ObvoLin.Lipsync {
             return st;
         }
 
-        public bool IsEyeDartTimeOverlaping(out int index, int currentFrame, int frame, int length) {
+        public bool IsEyeDartTimeOverlaping(out int index, int ignoreIndex, int frame, int length) {
             int endFrame = frame + length;
             for (int i = 0; i < EyeDartList.Count; i++) {
-                if (currentFrame >= 0) {
-                    if (currentFrame == i) continue;
+                if (ignoreIndex >= 0) {
+                    if (ignoreIndex == i) continue;
                 }
 
                 int start = EyeDartList[i].Frame;
@@ -534,7 +534,7 @@ namespace ObvoLin.Lipsync {
         #endregion
 
         #region Gestures
-        public TimeStampGesture AddGesture(int frame, int exp, float mix) {
+        public TimeStampGesture AddGesture(int frame, int gesture, float mix) {
             int idx;
             TimeStampGesture st;
             if (IsGestureTimeOverlaping(out idx, -1, frame, 1)) {
@@ -542,7 +542,7 @@ namespace ObvoLin.Lipsync {
             }
             else {
                 st = new TimeStampGesture();
-                st.GestureID = exp;
+                st.GestureID = gesture;
                 st.Frame = frame;
                 st.MixDuration = mix;
                 GestureList.Add(st);
@@ -552,11 +552,11 @@ namespace ObvoLin.Lipsync {
             return st;
         }
 
-        public bool IsGestureTimeOverlaping(out int index, int currentFrame, int frame, int length) {
+        public bool IsGestureTimeOverlaping(out int index, int ignoreIndex, int frame, int length) {
             int endFrame = frame + length;
             for (int i = 0; i < GestureList.Count; i++) {
-                if (currentFrame >= 0) {
-                    if (currentFrame == i) continue;
+                if (ignoreIndex >= 0) {
+                    if (ignoreIndex == i) continue;
                 }
 
                 int start = GestureList[i].Frame;
