@@ -59,7 +59,7 @@ namespace LanleRex
 
         private void JonasSkeletonUpdate(ISkeletonAnimation animated)
         {
-            var bla = LanleRex.isDead;
+            var isPlayerDead = LanleRex.isDead;
         }
 
         private Transform attackPos;
@@ -213,21 +213,21 @@ namespace LanleRex
         private void UpdateShadow()
         {
             LanleRex.GetSegmentByX(Animation.transform.position.x, out var a, out var b);
-            var normalized = (b - a);
+            var segment = (b - a);
             // Example: segment x 0..10 and bird at x 4 gives ratio 0.4; a vertical segment with
             // equal x values divides by zero.
             var ratio = Mathf.Clamp01((Animation.transform.position.x - a.x) / (b.x - a.x));
             var ySnap = (a + (b - a) * ratio).y;
-            var nAngle = Mathf.Atan2(normalized.y, normalized.x) / Mathf.PI * 180f;
+            var nAngle = Mathf.Atan2(segment.y, segment.x) / Mathf.PI * 180f;
 
-            var distToPlayer = Animation.transform.position.y - Shadow.transform.position.y;
+            var distToShadow = Animation.transform.position.y - Shadow.transform.position.y;
             // 1 when the bird is level with the shadow, falling to 0 at ShadowMaxDistance or
             // above; scale and alpha go from min to max as it nears.
-            distToPlayer = 1f - Mathf.Clamp01(distToPlayer / ShadowMaxDistance);
+            distToShadow = 1f - Mathf.Clamp01(distToShadow / ShadowMaxDistance);
 
-            var scale = ShadowScaleMin + (ShadowScaleMax - ShadowScaleMin) * distToPlayer;
+            var scale = ShadowScaleMin + (ShadowScaleMax - ShadowScaleMin) * distToShadow;
 
-            var alpha = ShadowAlphaMinMax.x + (ShadowAlphaMinMax.y - ShadowAlphaMinMax.x) * distToPlayer;
+            var alpha = ShadowAlphaMinMax.x + (ShadowAlphaMinMax.y - ShadowAlphaMinMax.x) * distToShadow;
 
             Shadow.transform.localScale = scale;
 

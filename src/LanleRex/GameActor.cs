@@ -45,13 +45,13 @@ namespace LanleRex
             {
                 if (_movementOverridden)
                     return _movementDirection.magnitude > 0f;
-                // The bool cast uses Unity's existence check, so a missing or destroyed agent
+                // The bool conversion uses Unity's existence check, so a missing or destroyed agent
                 // reads as not moving.
-                return ((bool)m_meshAgent && m_meshAgent.isMoving);
+                return (m_meshAgent && m_meshAgent.isMoving);
             }
         }
 
-        public bool isRunning => ((bool)m_meshAgent && m_meshAgent.isRunning);
+        public bool isRunning => (m_meshAgent && m_meshAgent.isRunning);
 
         public Vector2 movementDirection
         {
@@ -59,7 +59,7 @@ namespace LanleRex
             {
                 if (_movementOverridden)
                     return _movementDirection;
-                return ((bool)m_meshAgent) ? m_meshAgent.movementDirection_2D : Vector2.zero;
+                return m_meshAgent ? m_meshAgent.movementDirection_2D : Vector2.zero;
             }
         }
 

@@ -292,10 +292,10 @@ namespace ObvoLin.Audio
             public int Speaker;
             public uint NotifyIndex;
 
-            public DialogUserData(IntPtr key, int speaker, uint onNotify)
+            public DialogUserData(IntPtr key, int speaker, uint notifyIndex)
             {
                 Key = key;
-                NotifyIndex = onNotify;
+                NotifyIndex = notifyIndex;
                 Speaker = speaker;
             }
         }

@@ -95,13 +95,13 @@ namespace ObvoLin.Input
 			{
 				// QWERTY uses the map layout named "Default"; any other layout is looked up by the
 				// name "AZERTY".
-				string t = l == KeyboardLayout.QWERTY ? "Default" : "AZERTY";
+				string layoutName = l == KeyboardLayout.QWERTY ? "Default" : "AZERTY";
 
-				player.controllers.maps.LoadMap<KeyboardMap>(0, "Default", t);
+				player.controllers.maps.LoadMap<KeyboardMap>(0, "Default", layoutName);
 				// All keyboard maps are disabled before one is enabled, so two layouts never stay
 				// active together.
 				player.controllers.maps.SetAllMapsEnabled(false, ControllerType.Keyboard);
-				player.controllers.maps.SetMapsEnabled(true, ControllerType.Keyboard, "Default", t);
+				player.controllers.maps.SetMapsEnabled(true, ControllerType.Keyboard, "Default", layoutName);
 
 				keyboardLayout = l;
 				if(OnControllerTypeChanged != null)
@@ -146,7 +146,7 @@ namespace ObvoLin.Input
 			{
 				// Every controller except the one with this ID is disabled, including the
 				// keyboard.
-				ReInput.controllers.Controllers[i].enabled = ReInput.controllers.Controllers[i].identifier.controllerId == id ? true : false;
+				ReInput.controllers.Controllers[i].enabled = ReInput.controllers.Controllers[i].identifier.controllerId == id;
 			}
 		}
 
