@@ -59,7 +59,6 @@ namespace LanleRex
 
         private void JonasSkeletonUpdate(ISkeletonAnimation animated)
         {
-            var isPlayerDead = LanleRex.isDead;
         }
 
         private Transform attackPos;
